@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using RegistryExtractor;
 using Xunit;
 
 namespace RegistryExtractor.Tests
