@@ -12,4 +12,4 @@ using System.Runtime.InteropServices;
 [assembly: Guid("dfc080c5-2abb-4471-a442-90b8a1074b55")]
 [assembly: AssemblyVersion("1.0.0.1")]
 [assembly: AssemblyFileVersion("1.0.0.1")]
-[assembly: System.Reflection.AssemblyDescriptionAttribute("Extracts and then exports registry settings.")]
+[assembly: AssemblyDescription("Extracts and then exports registry settings.")]
