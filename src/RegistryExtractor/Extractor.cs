@@ -37,9 +37,7 @@ namespace RegistryExtractor
         /// </summary>
         private static System.Reflection.Assembly Resolver(object sender, ResolveEventArgs args)
         {
-            var myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-            var resource = "RegistryExtractor.Newtonsoft.Json.dll";
-            Stream input = myAssembly.GetManifestResourceStream(resource);
+            Stream input = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("RegistryExtractor.Newtonsoft.Json.dll");
             // The checked cast throws instead of truncating if the resource is longer than
             // int.MaxValue bytes.
             byte[] buffer = new byte[checked((int)input.Length)];
