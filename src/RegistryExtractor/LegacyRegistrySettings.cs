@@ -28,7 +28,7 @@ namespace RegistryExtractor
         /// <summary>
         /// Kept out of the JSON because it reflects the extractor's state and not a legacy setting.
         /// </summary>
-        [JsonIgnore()]
+        [JsonIgnore]
         public bool LegacySettingsExist
         {
             // Only the root key is checked; the subkeys below it may still be missing.
