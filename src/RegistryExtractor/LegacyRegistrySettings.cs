@@ -393,6 +393,7 @@ namespace RegistryExtractor
                         bs.StartKeypad = GetIntegerValue(key, "StartKeypad");
                         answer.Add(i, bs);
                     }
+                    if (key != null) key.Close();
                 }
                 return answer;
             }
