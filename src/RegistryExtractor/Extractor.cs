@@ -37,13 +37,15 @@ namespace RegistryExtractor
         /// </summary>
         private static System.Reflection.Assembly Resolver(object sender, ResolveEventArgs args)
         {
-            Stream input = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("RegistryExtractor.Newtonsoft.Json.dll");
-            // The checked cast throws instead of truncating if the resource is longer than
-            // int.MaxValue bytes.
-            byte[] buffer = new byte[checked((int)input.Length)];
-            input.Read(buffer, 0, buffer.Length);
-            System.Reflection.Assembly answer = System.Reflection.Assembly.Load(buffer);
-            return answer;
+            using (Stream input = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("RegistryExtractor.Newtonsoft.Json.dll"))
+            {
+                // The checked cast throws instead of truncating if the resource is longer than
+                // int.MaxValue bytes.
+                byte[] buffer = new byte[checked((int)input.Length)];
+                input.Read(buffer, 0, buffer.Length);
+                System.Reflection.Assembly answer = System.Reflection.Assembly.Load(buffer);
+                return answer;
+            }
         }
 
         private static void SetupDataFolder()
