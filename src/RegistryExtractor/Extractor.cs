@@ -14,6 +14,7 @@ namespace RegistryExtractor
         private static string m_programDataFolder;
         private static string m_fileName;
         private static LegacyRegistrySettings m_registry = new LegacyRegistrySettings();
+        private static System.Reflection.Assembly m_jsonAssembly;
 
         [STAThread]
         public static int Main()
@@ -32,20 +33,22 @@ namespace RegistryExtractor
         }
 
         /// <summary>
-        /// This runs for every assembly that fails to resolve and always returns the embedded Json
-        /// library, whatever name was requested.
+        /// This runs for every assembly that fails to resolve. It returns the embedded Json library,
+        /// loaded on the first request, when Newtonsoft.Json is requested, and null for any other name.
         /// </summary>
         private static System.Reflection.Assembly Resolver(object sender, ResolveEventArgs args)
         {
+            if (new System.Reflection.AssemblyName(args.Name).Name != "Newtonsoft.Json") return null;
+            if (m_jsonAssembly != null) return m_jsonAssembly;
             using (Stream input = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("RegistryExtractor.Newtonsoft.Json.dll"))
             {
                 // The checked cast throws instead of truncating if the resource is longer than
                 // int.MaxValue bytes.
                 byte[] buffer = new byte[checked((int)input.Length)];
                 input.Read(buffer, 0, buffer.Length);
-                System.Reflection.Assembly answer = System.Reflection.Assembly.Load(buffer);
-                return answer;
+                m_jsonAssembly = System.Reflection.Assembly.Load(buffer);
             }
+            return m_jsonAssembly;
         }
 
         private static void SetupDataFolder()
